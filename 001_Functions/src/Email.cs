@@ -1,0 +1,122 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Net.Mail;
+using System.Net;
+
+namespace Functions
+{
+    public static class Email
+    {
+        public static bool SendMail(string EmailID, string subject, string message)
+        {
+            return Email.SendMail(EmailID,subject,message,Settings.EmailWebsite);
+        }
+        /// <summary>
+        /// Any exception from building or sending the message is swallowed and reported only as
+        /// false, so callers cannot tell a bad address from a server failure.
+        /// </summary>
+        public static bool SendMail(string EmailID,string subject,string message,string senderMail)
+        {
+            try
+            {
+                // The MailMessage constructor throws on a null, empty or malformed address, which
+                // ends up as a false return.
+                MailMessage xMessage = new MailMessage(senderMail,EmailID);
+                xMessage.Subject = subject;
+                xMessage.Priority = MailPriority.High;
+                xMessage.Body = message;
+                xMessage.IsBodyHtml = true;
+                SmtpClient smtpClient = new SmtpClient(Settings.MailSMTP);
+                
+                NetworkCredential basicAuthenticationInfo =
+                    new NetworkCredential(Settings.MailLogin, Settings.MailPass);
+                // Must be set before Credentials, because setting UseDefaultCredentials afterwards
+                // replaces the credentials.
+                smtpClient.UseDefaultCredentials = false;
+                smtpClient.Credentials = basicAuthenticationInfo;
+                smtpClient.Send(xMessage);
+                xMessage = null;
+                return true;
+            }
+            catch(Exception)
+            {
+                return false; 
+            }
+              
+        }
+
+        public static bool SendMail(string EmailID, string subject, string message,string senderMail,List<string> AttachFiles)
+        {
+            try
+            {
+                MailMessage xMessage = new MailMessage(senderMail, EmailID);
+                xMessage.Subject = subject;
+                xMessage.Priority = MailPriority.High;
+                xMessage.Body = message;
+                xMessage.IsBodyHtml = true;
+                // A null list or a missing file throws here, so no mail is sent and the method
+                // returns false.
+                foreach (string file in AttachFiles)
+                {
+                    xMessage.Attachments.Add(new Attachment(file));
+                }
+
+
+                SmtpClient smtpClient = new SmtpClient(Settings.MailSMTP);
+
+                NetworkCredential basicAuthenticationInfo =
+                    new NetworkCredential(Settings.MailLogin, Settings.MailPass);
+                smtpClient.UseDefaultCredentials = false;
+                smtpClient.Credentials = basicAuthenticationInfo;
+                smtpClient.Send(xMessage);
+                xMessage = null;
+
+                return true;
+
+            }
+            catch
+            {
+                return false;
+            }
+        }
+        public static bool SendError(Exception ex, string extra = "")
+        {
+            StringBuilder errorMessage = new StringBuilder();
+
+            Func<int, string> gap = (count) => {
+                string resultsG = "";
+                // Loop runs count + 1 times because of "<=", so gap(1) yields two "<br />" and
+                // gap(2) yields three.
+                for (int i = 0; i <= count; i++)
+                {
+                    resultsG += "<br />";
+                }
+                return resultsG;
+            };
+            errorMessage.Append("Message:" +gap(1)+ ex.Message + gap(2));
+            errorMessage.Append("Stack:" + gap(1) + ex.StackTrace + gap(2));
+            errorMessage.Append("Source:" + gap(1) + ex.Source + gap(2));            
+            errorMessage.Append("Type:" + gap(1) + ex.GetType().Name + gap(2));
+            // Exact type match, so an exception derived from WebException does not get the
+            // response line.
+            if(ex.GetType() == typeof(WebException))
+            {
+                var exws = (WebException)ex;
+                // This line ends without a gap, so the next section starts on the same line of the
+                // HTML body.
+                errorMessage.Append("HTTResponse: "+ (exws.Response != null ? exws.Response.ToString() : ""));
+            }
+             
+            if (!string.IsNullOrEmpty(extra))
+            {
+                errorMessage.Append("Extra: " + gap(1) + extra + gap(2));
+            }
+
+            // Uses the sender from Settings.EmailWebsite, so a failing mail setup also makes error
+            // reports fail silently.
+            return Email.SendMail("errors@mail.example", "Error in Videosite.example Updater", errorMessage.ToString());
+        }
+    }
+}
