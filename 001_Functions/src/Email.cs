@@ -87,9 +87,7 @@ namespace Functions
 
             Func<int, string> gap = (count) => {
                 string resultsG = "";
-                // Loop runs count + 1 times because of "<=", so gap(1) yields two "<br />" and
-                // gap(2) yields three.
-                for (int i = 0; i <= count; i++)
+                for (int i = 0; i < count; i++)
                 {
                     resultsG += "<br />";
                 }
@@ -99,14 +97,10 @@ namespace Functions
             errorMessage.Append("Stack:" + gap(1) + ex.StackTrace + gap(2));
             errorMessage.Append("Source:" + gap(1) + ex.Source + gap(2));            
             errorMessage.Append("Type:" + gap(1) + ex.GetType().Name + gap(2));
-            // Exact type match, so an exception derived from WebException does not get the
-            // response line.
-            if(ex.GetType() == typeof(WebException))
+            if(ex is WebException)
             {
                 var exws = (WebException)ex;
-                // This line ends without a gap, so the next section starts on the same line of the
-                // HTML body.
-                errorMessage.Append("HTTResponse: "+ (exws.Response != null ? exws.Response.ToString() : ""));
+                errorMessage.Append("HTTResponse: "+ (exws.Response != null ? exws.Response.ToString() : "") + gap(2));
             }
              
             if (!string.IsNullOrEmpty(extra))

@@ -58,6 +58,7 @@ namespace LicensingSystem
                     File.Delete(path);
 
                 File.WriteAllText(path, new StringBuilder().AppendLine(mailId).AppendLine(GetLicenseNumber()).ToString());
+                success = true;
             }
             catch (Exception ex)
             {
@@ -137,7 +138,7 @@ namespace LicensingSystem
                     else if (Convert.ToBoolean(contendList[0]) && Convert.ToBoolean(contendList[2]) && Convert.ToBoolean(contendList[1]))
                     {
                         result.IsError = true;
-                        result.ErrorMessage = Constants.LicenseValid;
+                        result.ErrorMessage = Constants.UserExpired;
                     }
                     else
                     {
