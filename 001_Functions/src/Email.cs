@@ -49,9 +49,10 @@ namespace Functions
 
         public static bool SendMail(string EmailID, string subject, string message,string senderMail,List<string> AttachFiles)
         {
+            MailMessage xMessage = null;
             try
             {
-                MailMessage xMessage = new MailMessage(senderMail, EmailID);
+                xMessage = new MailMessage(senderMail, EmailID);
                 xMessage.Subject = subject;
                 xMessage.Priority = MailPriority.High;
                 xMessage.Body = message;
@@ -71,7 +72,6 @@ namespace Functions
                 smtpClient.UseDefaultCredentials = false;
                 smtpClient.Credentials = basicAuthenticationInfo;
                 smtpClient.Send(xMessage);
-                xMessage = null;
 
                 return true;
 
@@ -79,6 +79,14 @@ namespace Functions
             catch
             {
                 return false;
+            }
+            finally
+            {
+                if (xMessage != null)
+                {
+                    xMessage.Attachments.Dispose();
+                    xMessage.Dispose();
+                }
             }
         }
         public static bool SendError(Exception ex, string extra = "")
