@@ -84,6 +84,7 @@ namespace Functions
             {
                 if (xMessage != null)
                 {
+                    // Mono's MailMessage.Dispose leaves the attached files open, so they are released first.
                     xMessage.Attachments.Dispose();
                     xMessage.Dispose();
                 }
