@@ -1,8 +1,8 @@
 #!/usr/bin/env python3
 """Stand-in for the two licensing servers that the code calls and that can't be had:
-http://licensing.example/remoteChecker.php (licence and update check of 002_LicensingSystem)
+http://licensing.example/remoteChecker.php (licence and update check of LicensingSystem)
 and http://customerapi.licensing.example/api/ (islicensevalid, issaleopen, registersoftware
-of 003_BridaRex). Callers reach it as their HTTP proxy, so it reads the whole address from the
+of BridaRex). Callers reach it as their HTTP proxy, so it reads the whole address from the
 request line. As a licence server's stand-in it always refuses.
 Usage: licensing.py PORT LATEST_VERSION, e.g. licensing.py 8099 2.1.0"""
 import sys
