@@ -95,12 +95,12 @@ namespace Functions
             StringBuilder errorMessage = new StringBuilder();
 
             Func<int, string> gap = (count) => {
-                string resultsG = "";
+                string breaks = "";
                 for (int i = 0; i < count; i++)
                 {
-                    resultsG += "<br />";
+                    breaks += "<br />";
                 }
-                return resultsG;
+                return breaks;
             };
             errorMessage.Append("Message:" +gap(1)+ ex.Message + gap(2));
             errorMessage.Append("Stack:" + gap(1) + ex.StackTrace + gap(2));
@@ -108,8 +108,8 @@ namespace Functions
             errorMessage.Append("Type:" + gap(1) + ex.GetType().Name + gap(2));
             if(ex is WebException)
             {
-                var exws = (WebException)ex;
-                errorMessage.Append("HTTResponse: "+ (exws.Response != null ? exws.Response.ToString() : "") + gap(2));
+                var webException = (WebException)ex;
+                errorMessage.Append("HTTResponse: "+ (webException.Response != null ? webException.Response.ToString() : "") + gap(2));
             }
              
             if (!string.IsNullOrEmpty(extra))
